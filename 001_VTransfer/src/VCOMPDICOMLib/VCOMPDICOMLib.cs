@@ -61,10 +61,10 @@ namespace VCOMPDICOMLib {
     public interface IVDicomElement {
         
         /// <summary>
-        /// The element data comes back as a VARIANT in an object. Its runtime type depends on the
-        /// element, so callers must check before casting.
+        /// The element data comes back as a VARIANT, typed dynamic as for embedded COM types, so
+        /// callers assign it to string or long directly. Its runtime type depends on the element.
         /// </summary>
-        object Data {
+        dynamic Data {
             [DispId(5)]
             [return: MarshalAs(UnmanagedType.Struct)]
             get;
