@@ -436,11 +436,12 @@ namespace VTransfer
             }
             set
             {
-                // Notifies only on a real change, and raises FontWeight because bindings read that
-                // derived property and not Hilighted.
+                // Notifies only on a real change, for Hilighted, which the folder list's style
+                // reads, and for the derived FontWeight.
                 if (m_bHilighted != value)
                 {
                     m_bHilighted = value;
+                    NotifyPropertyChanged("Hilighted");
                     NotifyPropertyChanged("FontWeight");
                 }
             }
