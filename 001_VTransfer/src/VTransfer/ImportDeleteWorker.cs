@@ -103,7 +103,7 @@ namespace VTransfer
                     {
                         if (objFileStream != null)
                         {
-                            Marshal.FinalReleaseComObject(objFileStream);
+                            if (Marshal.IsComObject(objFileStream)) Marshal.FinalReleaseComObject(objFileStream);
                             objFileStream = null;
                         }
                     }
