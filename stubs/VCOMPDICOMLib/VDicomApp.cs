@@ -133,9 +133,8 @@ namespace VCOMPDICOMLib
             objCommand.AddElement(objCommand.CreateDicomElement(0x0000, 0x0110, "US", ++m_nMessageID));
             objCommand.AddElement(objCommand.CreateDicomElement(0x0000, 0x0700, "US", 0));
             objCommand.AddElement(objCommand.CreateDicomElement(0x0000, 0x0800, "US", 0x0000));
-            // CommandGroupLength: the length of the elements after it (its own encoding is 12 bytes).
-            objCommand.AddElement(objCommand.CreateDicomElement(0x0000, 0x0000, "UL", 0));
-            objCommand.AddElement(objCommand.CreateDicomElement(0x0000, 0x0000, "UL", objCommand.Encode(false).Length - 12));
+            // CommandGroupLength: the length of the elements after it, encoded before it is added.
+            objCommand.AddElement(objCommand.CreateDicomElement(0x0000, 0x0000, "UL", objCommand.Encode(false).Length));
 
             string sTransferSyntaxUID = ((VDicomSyntax)objContext.AcceptedTransferSyntax).UID;
             SendPData(objContext.m_nID, objCommand.Encode(false), true);

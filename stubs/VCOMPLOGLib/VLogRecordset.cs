@@ -26,12 +26,12 @@ namespace VCOMPLOGLib
         }
 
         /// <summary>
-        /// Stands in for the COM indexed property UserEntries[filter]: the same entries restricted
-        /// by the condition, which is spliced into the query as given.
+        /// Stands in for the COM indexed property UserEntries[filter]: the user's entries
+        /// restricted by the condition, which is spliced into the query as given.
         /// </summary>
         public ADOR.Recordset this[string filter]
         {
-            get { return new VLogRecordset(m_sUser, m_sFilter == null ? filter : "(" + m_sFilter + ") and (" + filter + ")"); }
+            get { return new VLogRecordset(m_sUser, filter); }
         }
 
         public bool EOF
