@@ -76,7 +76,7 @@ namespace VTransfer
                 try
                 {
                     //move stuff in the current directory to the destination location
-                    MoveFolder(sSrcDir, sSrcDir.Replace(sSource, sDest));
+                    MoveFolder(sSrcDir, Path.Combine(sDest, Path.GetFileName(sSrcDir)));
 
                     //if the directory is now empty, remove it
                     if (Directory.EnumerateFileSystemEntries(sSrcDir).FirstOrDefault() == null)
@@ -104,8 +104,8 @@ namespace VTransfer
                     //post the action update - well,..ok , the updated  path ;-)
                     Worker.ReportProgress(0, sSourceFile);
 
-                    //replace the root source with the destination
-                    string sDestFilePath = sSourceFile.Replace(sSource, sDest);
+                    //the same name in the destination folder
+                    string sDestFilePath = Path.Combine(sDest, Path.GetFileName(sSourceFile));
                  
                     //made this true by default, only set to false if not overwriting a file
                     bool bWriteFile = true;
