@@ -196,7 +196,7 @@ namespace VTransfer
             foreach (IVDicomPresentationContext p in objPresentationContexts)
             {
                 string strAbstractSyntaxUID = p.AbstractSyntax.UID;
-                if (strAbstractSyntaxUID == "1.2.276.0.19.55.1.5.1.1.1")
+                if (strAbstractSyntaxUID == "1.2.276.0.19.55.1.5.1.1.1" && p.AcceptedTransferSyntax != null)
                 {
                     bStorageSOPClassFound = true;
                 }
@@ -262,7 +262,9 @@ namespace VTransfer
                     sStatus += " " + ErrorComment.Data;
                 }
 
-                throw new Exception(sStatus);
+                // A warning (Bxxx) means the object was stored.
+                if ((lStatus & 0xF000) != 0xB000)
+                    throw new Exception(sStatus);
             }
 
             if (Service.Request.DataSetObject.PixelData != null)
