@@ -35,14 +35,15 @@ namespace VTransfer
         public VLogEntry(Fields p_Fields)
         {
             // Columns are matched by name, not position, and unknown columns are ignored. A value
-            // of another type, or DBNull, becomes null through the "as" cast.
+            // of another type, or DBNull, becomes null through the "as" cast; a file path becomes
+            // empty instead.
             for (int ii = 0; ii < p_Fields.Count; ++ii)
             {
                 var f = p_Fields[ii];
                 string n = f.Name;
                 var v = f.Value;
                 if (n == "filepath")
-                    m_sFilePath = v as string;
+                    m_sFilePath = v as string ?? string.Empty;
                 if (n == "logdate")
                     m_dtTimestamp = v as DateTime?;
                 if (n == "status")
@@ -99,10 +100,11 @@ namespace VTransfer
                         {
                             if (child is VTransferFolderControl)
                             {
-                                string sRoot = (child as VTransferFolderControl).RootPath;
-                                // The comparison ignores case, and the first control whose root
-                                // matches wins, so the order of the grid's children matters.
-                                if (m_sShortPath.StartsWith(sRoot, StringComparison.InvariantCultureIgnoreCase))
+                                string sRoot = (child as VTransferFolderControl).RootPath.TrimEnd('\\');
+                                // The comparison ignores case and takes whole folder names, and the
+                                // first control whose root matches wins, so the order of the grid's
+                                // children matters.
+                                if ((m_sShortPath + "\\").StartsWith(sRoot + "\\", StringComparison.InvariantCultureIgnoreCase))
                                 {
                                     m_sShortPath = m_sShortPath.Substring(sRoot.Length);
                                     break;
@@ -175,6 +177,9 @@ namespace VTransfer
         {
             get
             {
+                if (Status == null)
+                    return null;
+
                 if (Status.Equals("upload", StringComparison.InvariantCultureIgnoreCase))
                     return App.Current.Resources["UploadContent"] as Style;
 

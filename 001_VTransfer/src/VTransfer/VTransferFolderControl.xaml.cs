@@ -308,8 +308,9 @@ namespace VTransfer
 
         /// <summary>
         /// The lock keeps timer ticks from rebuilding the list while the loop runs. An error box
-        /// pumps the dispatcher, so a tick could otherwise replace the list partway through. A
-        /// failed delete is reported, and the remaining files are still tried.
+        /// pumps the dispatcher, so a scan could still replace the list partway through: the loop
+        /// walks a copy of the selection. A failed delete is reported, and the remaining files are
+        /// still tried.
         /// </summary>
         private void ButtonDelete_Click(object sender, RoutedEventArgs e)
         {
@@ -321,7 +322,7 @@ namespace VTransfer
                     this.m_bLockFileList = true;
                     try
                     {
-                        foreach (VFileInfo item in this.Files.SelectedItems)
+                        foreach (VFileInfo item in this.Files.SelectedItems.Cast<VFileInfo>().ToList())
                         {
                             try
                             {
