@@ -39,7 +39,7 @@ namespace VTransfer
         {
             if (Directory.Exists(sPath))
             {
-                // Scan子目录
+                // Scan the subfolders
                 string[] Folders = Directory.GetDirectories(sPath);
                 foreach (string sFolder in Folders)
                 {
@@ -68,7 +68,7 @@ namespace VTransfer
                     }
                 }
 
-                // Scan文件
+                // Scan the files
                 string[] FileNames = System.IO.Directory.GetFiles(sPath);
                 foreach (string sFileName in FileNames)
                 {
@@ -188,7 +188,7 @@ namespace VTransfer
                 throw new Exception(String.Format("Association Rejected: {0}, {1}", sCommunication.ActiveCommunication.Association.Reject.SourceName, sCommunication.ActiveCommunication.Association.Reject.ReasonText));
             }
 
-            // 查找目的组件是否接受了存储的PresentationContext
+            // Check which of the requested presentation contexts the destination accepted
             var objPresentationContexts = sCommunication.ActiveCommunication.Association.Accept.PresentationContexts;
             bool bFoundAccepted = false;
             bool bStorageSOPClassFound = false;
