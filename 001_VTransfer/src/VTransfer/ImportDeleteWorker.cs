@@ -174,22 +174,22 @@ namespace VTransfer
 
             objDataSetObject.RemoveGroup(0x0002);
 
-            var sCommunication = m_DicomApp.CreateSCU();
-            sCommunication.ActiveCommunication.Association.Request.CallingAETitle = App.GetVimini("VTransfer.CallingAETitle", "VTRANSFER");
-            sCommunication.ActiveCommunication.Association.Request.CalledAETitle = App.GetVimini("VTransfer.CalledAETitle", "VTSERVER");
-            var objPresentationContext = sCommunication.ActiveCommunication.Association.Request.PresentationContexts.Add(sSOPClassUID);
+            var objSCU = m_DicomApp.CreateSCU();
+            objSCU.ActiveCommunication.Association.Request.CallingAETitle = App.GetVimini("VTransfer.CallingAETitle", "VTRANSFER");
+            objSCU.ActiveCommunication.Association.Request.CalledAETitle = App.GetVimini("VTransfer.CalledAETitle", "VTSERVER");
+            var objPresentationContext = objSCU.ActiveCommunication.Association.Request.PresentationContexts.Add(sSOPClassUID);
             objPresentationContext.TransferSyntaxes.Add(sTransferSyntaxUID);
-            objPresentationContext = sCommunication.ActiveCommunication.Association.Request.PresentationContexts.Add("1.2.276.0.19.55.1.5.1.1.1");
+            objPresentationContext = objSCU.ActiveCommunication.Association.Request.PresentationContexts.Add("1.2.276.0.19.55.1.5.1.1.1");
             objPresentationContext.TransferSyntaxes.Add(sTransferSyntaxUID);
-            sCommunication.Connect(App.GetVimini("VTransfer.DestinationIP", "127.0.0.1"), App.GetVimini("VTransfer.DestinationPort", 104));
+            objSCU.Connect(App.GetVimini("VTransfer.DestinationIP", "127.0.0.1"), App.GetVimini("VTransfer.DestinationPort", 104));
 
-            if (sCommunication.ActiveCommunication.Association.IsAccepted == 0)
+            if (objSCU.ActiveCommunication.Association.IsAccepted == 0)
             {
-                throw new Exception(String.Format("Association Rejected: {0}, {1}", sCommunication.ActiveCommunication.Association.Reject.SourceName, sCommunication.ActiveCommunication.Association.Reject.ReasonText));
+                throw new Exception(String.Format("Association Rejected: {0}, {1}", objSCU.ActiveCommunication.Association.Reject.SourceName, objSCU.ActiveCommunication.Association.Reject.ReasonText));
             }
 
             // Check which of the requested presentation contexts the destination accepted
-            var objPresentationContexts = sCommunication.ActiveCommunication.Association.Accept.PresentationContexts;
+            var objPresentationContexts = objSCU.ActiveCommunication.Association.Accept.PresentationContexts;
             bool bFoundAccepted = false;
             bool bStorageSOPClassFound = false;
 
@@ -209,7 +209,7 @@ namespace VTransfer
 
             if (bFoundAccepted == false)
             {
-                throw new Exception(String.Format("No Accepted Presentation Contexts Found."));
+                throw new Exception("No Accepted Presentation Contexts Found.");
             }
             else
             {
@@ -222,14 +222,12 @@ namespace VTransfer
             Service.Request.CommandObject.AddElement(Service.Request.CommandObject.CreateDicomElement(0x0000, 0x0002, "UI", sSOPClassUID));
             Service.Request.CommandObject.AddElement(Service.Request.CommandObject.CreateDicomElement(0x0000, 0x1000, "UI", sSOPInstanceUID));
 
-            sCommunication.AddService(Service);
+            objSCU.AddService(Service);
 
             if (Service.Responses.Count == 0)
             {
                 throw new Exception("No response to C-Store request.");
             }
-
-            VDicomObject objResponse = Service.Responses[1].CommandObject;
 
             IVDicomElement Status = Service.Responses[1].CommandObject.GetElement(0x0000, 0x0900);
             if (Status == null)
