@@ -22,7 +22,7 @@ namespace ShowLicense2
                     InfoText.Text = content;
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 InfoText.Text = "Could not read the file";
             }
@@ -35,7 +35,7 @@ namespace ShowLicense2
                     GPLText.Text = content;
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 GPLText.Text = "Could not read the file";
             }
@@ -48,7 +48,7 @@ namespace ShowLicense2
                     LGPLText.Text = content;
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 LGPLText.Text = "Could not read the file";
             }

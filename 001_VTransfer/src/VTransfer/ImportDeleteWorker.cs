@@ -94,7 +94,7 @@ namespace VTransfer
                         string sTransferSyntaxUID = objTransferSyntaxElement.Data;
                         if (String.Compare(sTransferSyntaxUID.Substring(0, 13), "1.2.840.10008", true) != 0) throw new Exception("Illegal or unknown transfer syntax");
                     }
-                    catch (Exception exc)
+                    catch (Exception)
                     {
                         m_UnImportableFiles[sFileName] = File.GetLastWriteTime(sFileName);
                         continue;
@@ -120,7 +120,7 @@ namespace VTransfer
                             var objLog = new VTransferLog();
                             objLog.AddEntryEx(sFileName, "import", App.FormatLanguage("VTRANSFER_MSG_FILE_IMPORT_SUCCESS"), sMetaData);
                         }
-                        catch (Exception exc)
+                        catch (Exception)
                         {
                         }
                     }
@@ -156,7 +156,7 @@ namespace VTransfer
                                 objLog.ReplaceEntryEx(sFileName, "error", App.FormatLanguage("VTRANSFER_MSG_FILE_IMPORT_ERROR", exc.Message), sMetaData);
                             }
                         }
-                        catch (Exception exc1)
+                        catch (Exception)
                         {
                         }
                     }
@@ -286,7 +286,7 @@ namespace VTransfer
                         File.Delete(objEntry.Key);
                     }
                 }
-                catch (Exception exc)
+                catch (Exception)
                 {
                 }
             }
@@ -392,7 +392,7 @@ namespace VTransfer
                     sb.Append(s);
                 }
             }
-            catch (Exception exc) { }
+            catch (Exception) { }
 
             return sb.ToString();
         }
