@@ -90,7 +90,6 @@ namespace VTransfer
                 // Requires the application's main window to be a MainWindow, or the casts throw.
                 if (m_sShortPath == null)
                 {
-                    string serverInbox = ((MainWindow)System.Windows.Application.Current.MainWindow).ServerInbox.RootPath;
                     var index = m_sFilePath.LastIndexOf('\\');
                     if (index >= 0)
                     {
@@ -230,8 +229,8 @@ namespace VTransfer
             try
             {
 
-                var fCompLog = new VCOMPLOGLib.VTransferLog();
-                Recordset recordsetAll = fCompLog.UserEntries;
+                var objLog = new VCOMPLOGLib.VTransferLog();
+                Recordset recordsetAll = objLog.UserEntries;
                 FillLog(ref recordsetAll);
             }
             catch (Exception ex)
@@ -308,14 +307,14 @@ namespace VTransfer
                     (cbImport.IsChecked == true) &&
                     (cbError.IsChecked == true))
                 {
-                    var fCompLog = new VCOMPLOGLib.VTransferLog();
-                    Recordset recordsetAll = fCompLog.UserEntries;
+                    var objLog = new VCOMPLOGLib.VTransferLog();
+                    Recordset recordsetAll = objLog.UserEntries;
                     FillLog(ref recordsetAll);
         
                 }
                 else
                 {
-                    var fCompLog = new VCOMPLOGLib.VTransferLog();
+                    var objLog = new VCOMPLOGLib.VTransferLog();
                     var sb = new StringBuilder();
 
                     if (cbUpload.IsChecked == true)
@@ -371,13 +370,13 @@ namespace VTransfer
 
 
                     string strFilter = sb.ToString();
-                    Recordset recordsetAll = null;
+                    Recordset recordsetFiltered = null;
                     // No box checked and no search text gives an empty filter. The recordset then
                     // stays null and the list is cleared.
                     if (!string.IsNullOrWhiteSpace(strFilter))
-                        recordsetAll = fCompLog.UserEntries[strFilter];
+                        recordsetFiltered = objLog.UserEntries[strFilter];
 
-                    FillLog(ref recordsetAll);
+                    FillLog(ref recordsetFiltered);
                 }
 
             }
