@@ -381,8 +381,6 @@ namespace VTransfer
                     // type and not read the file, so all files of one extension share an icon.
                     SHGFI uFlags = SHGFI.SMALLICON | SHGFI.SYSICONINDEX | SHGFI.USEFILEATTRIBUTES;
                     SHFILEINFO shinfo = new SHFILEINFO();
-                    // This second assignment replaces the struct created on the line above.
-                    shinfo = new SHFILEINFO();
                     //Use this to get the small Icon
                     hImgSmall = SHGetFileInfo(m_FileInfo.FullName,
                                 FILE_ATTRIBUTE.NORMAL,
