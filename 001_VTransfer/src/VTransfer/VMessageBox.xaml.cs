@@ -4,7 +4,7 @@ using System.Windows.Controls;
 namespace VTransfer
 {
     /// <summary>
-    /// Interaction logic for MessageBox.xaml
+    /// Interaction logic for VMessageBox.xaml
     /// </summary>
     public partial class VMessageBox : Window
     {
